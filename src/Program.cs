@@ -24,7 +24,7 @@ namespace AWSS3DeploymentTool
                 return;
             }
 
-            string targetDirectory = args[1];
+            string targetDirectory = args.Length > 1 ? args[1] : null;
             if (string.IsNullOrEmpty(targetDirectory))
             {
                 System.Console.WriteLine("The target directory is not specified.");
@@ -53,6 +53,7 @@ namespace AWSS3DeploymentTool
 
             Dictionary<string, string> mimeTypes = LoadAllMimeTypes();
             string copyedPagesRoot = CopyFiles(srcRoot, workingDirectory);
+            RemovePageSuffix(copyedPagesRoot);
             string compressReportFile = CompressPages(copyedPagesRoot, mimeTypes);
             string objectsReportFile = GeneralReport(copyedPagesRoot, compressReportFile, mimeTypes);
             SyncRepoToS3(copyedPagesRoot, compressReportFile, objectsReportFile);
@@ -109,13 +110,13 @@ namespace AWSS3DeploymentTool
         /// </summary>
         private static bool CopyDirectory(string SourcePath, string DestinationPath, bool overwriteexisting)
         {
-            bool ret = false;
+            bool ret = true;
             try
             {
-                // A trailing backslash is added so the plain string concatenation below forms
-                // valid child paths.
-                SourcePath = SourcePath.EndsWith("\\") ? SourcePath : SourcePath + "\\";
-                DestinationPath = DestinationPath.EndsWith("\\") ? DestinationPath : DestinationPath + "\\";
+                // A trailing folder separator is added so the plain string concatenation below
+                // forms valid child paths.
+                SourcePath = SourcePath.EndsWith(Path.DirectorySeparatorChar) ? SourcePath : SourcePath + Path.DirectorySeparatorChar;
+                DestinationPath = DestinationPath.EndsWith(Path.DirectorySeparatorChar) ? DestinationPath : DestinationPath + Path.DirectorySeparatorChar;
 
                 if (Directory.Exists(SourcePath))
                 {
@@ -131,14 +132,12 @@ namespace AWSS3DeploymentTool
                     foreach (string drs in Directory.GetDirectories(SourcePath))
                     {
                         DirectoryInfo drinfo = new DirectoryInfo(drs);
-                        // Any failure in a subtree is caught inside the recursive call and never
-                        // propagates. The result is always true unless an exception occurs at this
-                        // level.
+                        // A failure in a subtree is caught inside the recursive call and comes
+                        // back as false.
                         if (!CopyDirectory(drs, DestinationPath + drinfo.Name, overwriteexisting))
                             ret = false;
                     }
                 }
-                ret = true;
             }
             catch (Exception)
             {
@@ -178,14 +177,13 @@ namespace AWSS3DeploymentTool
             string[] results = Directory.GetFileSystemEntries(sourceDirectory, "*", SearchOption.TopDirectoryOnly);
             foreach (string result in results)
             {
-                bool exclude = false;
+                bool exclude = result.Equals(targetDirectory, StringComparison.InvariantCultureIgnoreCase);
                 foreach (var excludeFile in suffixeExcludes)
                 {
                     // Each line of exclude.ini is matched as a plain suffix of the full path. This
                     // applies to directories as well as files: a line "git" skips ".git" and also
-                    // "digit". The check against targetDirectory sits inside this loop, so it only
-                    // runs when exclude.ini has at least one line.
-                    if (result.EndsWith(excludeFile) || result.Equals(targetDirectory, StringComparison.InvariantCultureIgnoreCase))
+                    // "digit".
+                    if (result.EndsWith(excludeFile))
                     {
                         exclude = true;
                         break;
@@ -250,8 +248,8 @@ namespace AWSS3DeploymentTool
             // here must later get a report row.
             List<string> pagefilenames = Directory.GetFiles(root, "*.html", SearchOption.AllDirectories).ToList();
             var htmlsContent = pagefilenames.Select(hp => System.IO.File.ReadAllText(hp)).ToList();
-            var styles = Directory.GetFiles(root, "*.css", SearchOption.AllDirectories).ToList();
-            var scripts = Directory.GetFiles(root, "*.js", SearchOption.AllDirectories).ToList();
+            var styles = GetReferencedPathes(Directory.GetFiles(root, "*.css", SearchOption.AllDirectories).ToList(), htmlsContent);
+            var scripts = GetReferencedPathes(Directory.GetFiles(root, "*.js", SearchOption.AllDirectories).ToList(), htmlsContent);
             var datas = Directory.GetFiles(root, "*.json", SearchOption.AllDirectories).ToList();
 
             //  Create the script for compressing all files.
@@ -328,6 +326,7 @@ namespace AWSS3DeploymentTool
             File.WriteAllText("compress.bat", builder.ToString());
             Process p = new Process();
             p.StartInfo.FileName = "compress.bat";
+            p.StartInfo.UseShellExecute = true;
             p.Start();
             // The script must finish before the report is written and the upload script is built,
             // since both assume the renamed gzip files are in place.
@@ -512,9 +511,8 @@ namespace AWSS3DeploymentTool
             syncBuilder.Append("@echo off");
 
             int index = 0;
-            // The total counts the general rows even when uploading them is disabled. In that case
-            // the progress counter never reaches the total.
-            int globleTotalCount = pageReports.Count + generalReports.Count;
+            // The general rows count in the total only when they are uploaded.
+            int globleTotalCount = pageReports.Count + (enableSync ? generalReports.Count : 0);
 
             syncBuilder.Append(System.Environment.NewLine);
             // The counter starts at 0 before the first upload, so "(n/total)" shows how many
@@ -569,6 +567,7 @@ namespace AWSS3DeploymentTool
             {
                 Process p = new Process();
                 p.StartInfo.FileName = "sync.bat";
+                p.StartInfo.UseShellExecute = true;
                 p.Start();
                 p.WaitForExit();
             }
