@@ -63,8 +63,9 @@ namespace AWSS3DeploymentTool.Tests
             return new StreamReader(gzip).ReadToEnd();
         }
 
-        static string[] SyncKeys() =>
-            File.ReadAllLines("sync.bat").Where(l => l.StartsWith("aws ")).Select(l => l.Split("--key \"")[1].TrimEnd(' ', '"')).ToArray();
+        static string Key(string upload) => upload.Split("--key \"")[1].TrimEnd(' ', '"');
+
+        static string[] SyncKeys() => File.ReadAllLines("sync.bat").Where(l => l.StartsWith("aws ")).Select(Key).ToArray();
 
         [Fact]
         public void MissingArgumentsArePrinted()
@@ -126,7 +127,7 @@ namespace AWSS3DeploymentTool.Tests
             Assert.All(uploads, l => Assert.Contains("--bucket test-bucket ", l));
             Assert.All(uploads, l => Assert.Contains("--cache-control \"max-age=86400\"", l));
             Assert.Equal(new[] { "blog/about", "data.json", "index", "js/ready.js", "style.css" },
-                uploads.Where(l => l.Contains("--content-encoding \"gzip\"")).Select(l => l.Split("--key \"")[1].TrimEnd(' ', '"')).OrderBy(k => k, StringComparer.Ordinal));
+                uploads.Where(l => l.Contains("--content-encoding \"gzip\"")).Select(Key).OrderBy(k => k, StringComparer.Ordinal));
             Assert.Equal(SyncKeys(), File.ReadAllLines("cloudfront.txt"));
         }
 
