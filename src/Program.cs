@@ -32,10 +32,11 @@ namespace AWSS3DeploymentTool
             }
 
             string workingDirectory = targetDirectory;
-            if (srcRoot.Equals(workingDirectory, StringComparison.InvariantCultureIgnoreCase))
+            if (Path.TrimEndingDirectorySeparator(Path.GetFullPath(srcRoot)).Equals(Path.TrimEndingDirectorySeparator(Path.GetFullPath(workingDirectory)), StringComparison.InvariantCultureIgnoreCase))
             {
-                // When source and target are the same, the work happens in a "temp" folder inside
-                // the source. Otherwise the copied output would land among the files being copied.
+                // When source and target are the same folder, however written, the work happens in
+                // a "temp" folder inside the source. Otherwise the copied output would land among
+                // the files being copied.
                 workingDirectory = Path.Combine(srcRoot, "temp");
             }
 
@@ -60,11 +61,13 @@ namespace AWSS3DeploymentTool
             CreateUploadedFileNames(compressReportFile, objectsReportFile);
 
             // This only differs in the same-source-and-target case. The finished output is then
-            // copied from "temp" back into the target, and "temp" is removed.
+            // copied from "temp" back into the target, and "temp" is removed once that succeeded.
             if (!targetDirectory.Equals(workingDirectory, StringComparison.InvariantCultureIgnoreCase))
             {
-                CopyDirectory(workingDirectory, targetDirectory, true);
-                DelectDir(workingDirectory);
+                if (CopyDirectory(workingDirectory, targetDirectory, true))
+                    DelectDir(workingDirectory);
+                else
+                    System.Console.WriteLine("The output could not be copied to the target directory. It is kept in " + workingDirectory + ".");
             }
         }
 
@@ -168,8 +171,9 @@ namespace AWSS3DeploymentTool
             CopyRepoDir(srcRoot, targetDirectory, suffixeExcludes);
 
             // Path.Combine returns targetDirectory unchanged when it is absolute. Only a relative
-            // target is resolved against the current directory.
-            return Path.Combine(Directory.GetCurrentDirectory(), targetDirectory);
+            // target is resolved against the current directory. A trailing separator is dropped,
+            // since the keys are the paths with the root and one separator cut off.
+            return Path.TrimEndingDirectorySeparator(Path.Combine(Directory.GetCurrentDirectory(), targetDirectory));
         }
 
         private static void CopyRepoDir(string sourceDirectory, string targetDirectory, List<string> suffixeExcludes)

@@ -91,7 +91,7 @@ namespace AWSS3DeploymentTool.Tests
         public void DeployCompressesReportsAndScriptsTheUpload()
         {
             string site = MakeSite(), output = Path.Combine(temp, "out");
-            Deploy(site, output);
+            Deploy(site, output + Path.DirectorySeparatorChar);
 
             Assert.False(Directory.Exists(Path.Combine(output, ".git")));
             Assert.False(File.Exists(Path.Combine(output, ".gitignore")));
@@ -151,7 +151,7 @@ namespace AWSS3DeploymentTool.Tests
         {
             File.WriteAllText("exclude.ini", "");
             string site = MakeSite();
-            Deploy(site, site);
+            Deploy(site, site + Path.DirectorySeparatorChar);
 
             Assert.Equal("<a href=\"../index\">Home</a>", Gunzip(Path.Combine(site, "blog", "about")));
             Assert.Equal("body{}", Gunzip(Path.Combine(site, "style.css")));
