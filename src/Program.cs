@@ -503,7 +503,7 @@ namespace AWSS3DeploymentTool
             // the non-compressed files, and line 3 whether to run sync.bat. The comparisons with
             // "true" are case-sensitive.
             var s3Configs = File.ReadAllLines("S3.ini").Select(c => c.Split('=').Last()).ToList();
-            bool enableSync = s3Configs[2].Equals("true");
+            bool uploadNonCompressedFiles = s3Configs[2].Equals("true");
 
             List<List<string>> pageReports = File.ReadAllLines(pagesReportFile).Select(c => c.Split(',').ToList()).ToList();
             pageReports.RemoveAt(0); //  Remove the header.
@@ -516,13 +516,13 @@ namespace AWSS3DeploymentTool
 
             int index = 0;
             // The general rows count in the total only when they are uploaded.
-            int globleTotalCount = pageReports.Count + (enableSync ? generalReports.Count : 0);
+            int globleTotalCount = pageReports.Count + (uploadNonCompressedFiles ? generalReports.Count : 0);
 
             syncBuilder.Append(System.Environment.NewLine);
             // The counter starts at 0 before the first upload, so "(n/total)" shows how many
             // uploads have finished.
             syncBuilder.AppendFormat("@echo ({0}/{1})", index++, globleTotalCount);
-            if(enableSync)
+            if(uploadNonCompressedFiles)
             {
                 foreach (var report in generalReports)
                 {
@@ -584,7 +584,7 @@ namespace AWSS3DeploymentTool
         private static void CreateUploadedFileNames(string pagesReportFile, string generalReportFile)
         {
             var s3Configs = File.ReadAllLines("S3.ini").Select(c => c.Split('=').Last()).ToList();
-            bool enableSync = s3Configs[2].Equals("true");
+            bool uploadNonCompressedFiles = s3Configs[2].Equals("true");
 
             List<List<string>> pageReports = File.ReadAllLines(pagesReportFile).Select(c => c.Split(',').ToList()).ToList();
             pageReports.RemoveAt(0); //  Remove the header.
@@ -595,7 +595,7 @@ namespace AWSS3DeploymentTool
 
             List<string> nameKeys = new List<string>();
 
-            if(enableSync)
+            if(uploadNonCompressedFiles)
             {
                 foreach (var report in generalReports)
                 {
