@@ -225,7 +225,6 @@ namespace AWSS3DeploymentTool
         private static void RemovePageSuffix(string root)
         {
             List<string> htmlFilenames = Directory.GetFiles(root, "*.html", SearchOption.AllDirectories).ToList();
-            var htmlsContent = htmlFilenames.Select(hp => System.IO.File.ReadAllText(hp)).ToList();
 
             for (int i = 0; i < htmlFilenames.Count; i++)
             {
@@ -236,13 +235,12 @@ namespace AWSS3DeploymentTool
             }
 
             //  Process the ready.js
-            htmlFilenames = Directory.GetFiles(root, "ready.js", SearchOption.AllDirectories).ToList();
-            htmlsContent = htmlFilenames.Select(hp => System.IO.File.ReadAllText(hp)).ToList();
-            foreach (var htmlFilename in htmlFilenames)
+            List<string> scriptFilenames = Directory.GetFiles(root, "ready.js", SearchOption.AllDirectories).ToList();
+            foreach (var scriptFilename in scriptFilenames)
             {
-                string htmlContent = File.ReadAllText(htmlFilename);
-                htmlContent = htmlContent.Replace("contactUs.html", "contactUs");
-                File.WriteAllText(htmlFilename, htmlContent);
+                string scriptContent = File.ReadAllText(scriptFilename);
+                scriptContent = scriptContent.Replace("contactUs.html", "contactUs");
+                File.WriteAllText(scriptFilename, scriptContent);
             }
         }
 
